@@ -123,11 +123,11 @@ namespace KNmRrfmsBD.Tests
             object parametros = DBNull.Value;
             cliente.AS_ApplyUpdates("Caida", new object[] { "a" }, 0, out int errores, ref propietario);
 
-            Thread.Sleep(1500);
+            Thread.Sleep(2000);
             Assert.Equal(new object[] { "a" }, cliente.AS_GetRecords("Caida", -1, out int leidos, 0, "", ref parametros, ref propietario));
-            Thread.Sleep(1500);
+            Thread.Sleep(2000);
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "select 1" }, out object salida, out string error));
-            Thread.Sleep(1500);
+            Thread.Sleep(2000);
             var ex = Assert.Throws<COMException>(() => cliente.Generic(new object[] { "a" }, out salida));
             Assert.Equal("System.ServiceModel.CommunicationException" + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
             Assert.Throws<COMException>(() => cliente.AS_Execute("Caida", "", ref parametros, ref propietario));
