@@ -64,7 +64,7 @@ namespace KNmRrfmsWCF
         private static DataContractSerializer Serializador(ParameterInfo pParametro)
         {
             var tipo = pParametro.ParameterType.IsByRef ? pParametro.ParameterType.GetElementType() : pParametro.ParameterType;
-            return new DataContractSerializer(tipo, pParametro.Name ?? "", Ns, new[] { typeof(object[]) });
+            return new DataContractSerializer(tipo, pParametro.Name, Ns, new[] { typeof(object[]) });
         }
 
         /// <summary>
