@@ -51,7 +51,7 @@ namespace KNmRrfmsWCF
                     throw new FaultException("La sesion no ha ingresado");
                 }
                 var resultado = metodo.Invoke(this, BindingFlags.DoNotWrapExceptions, null, argumentos, null);
-                respuesta = Message.CreateMessage(pPedido.Version, pPedido.Headers.Action + "Response", new Cuerpo(operacion, metodo, resultado, argumentos));
+                respuesta = Message.CreateMessage(pPedido.Version, pPedido.Headers.Action + "Response", new Cuerpo(metodo, resultado, argumentos));
             }
             catch (Exception ex)
             {
@@ -64,7 +64,12 @@ namespace KNmRrfmsWCF
         private static DataContractSerializer Serializador(ParameterInfo pParametro)
         {
             var tipo = pParametro.ParameterType.IsByRef ? pParametro.ParameterType.GetElementType() : pParametro.ParameterType;
-            return new DataContractSerializer(tipo, pParametro.Name, Ns, new[] { typeof(object[]) });
+            return Serializador(tipo, pParametro.Name);
+        }
+
+        private static DataContractSerializer Serializador(Type pTipo, string pNombre)
+        {
+            return new DataContractSerializer(pTipo, pNombre, Ns, new[] { typeof(object[]) });
         }
 
         /// <summary>
@@ -72,14 +77,12 @@ namespace KNmRrfmsWCF
         /// </summary>
         private class Cuerpo : BodyWriter
         {
-            private readonly string operacion;
             private readonly MethodInfo metodo;
             private readonly object resultado;
             private readonly object[] argumentos;
 
-            public Cuerpo(string pOperacion, MethodInfo pMetodo, object pResultado, object[] pArgumentos) : base(true)
+            public Cuerpo(MethodInfo pMetodo, object pResultado, object[] pArgumentos) : base(true)
             {
-                operacion = pOperacion;
                 metodo = pMetodo;
                 resultado = pResultado;
                 argumentos = pArgumentos;
@@ -87,10 +90,10 @@ namespace KNmRrfmsWCF
 
             protected override void OnWriteBodyContents(XmlDictionaryWriter pEscritor)
             {
-                pEscritor.WriteStartElement(operacion + "Response", Ns);
+                pEscritor.WriteStartElement(metodo.Name + "Response", Ns);
                 if (metodo.ReturnType != typeof(void))
                 {
-                    new DataContractSerializer(metodo.ReturnType, operacion + "Result", Ns, new[] { typeof(object[]) }).WriteObject(pEscritor, resultado);
+                    Serializador(metodo.ReturnType, metodo.Name + "Result").WriteObject(pEscritor, resultado);
                 }
                 var parametros = metodo.GetParameters();
                 for (int i = 0; i < parametros.Length; i++)
