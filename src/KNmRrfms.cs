@@ -51,13 +51,13 @@ namespace KNmRrfmsBD
         /// <summary>
         /// Rebuilds the channel from the values stored by the last Set_Appserver and replays the
         /// last ProgramLogin input, so both must have run before any retry path is reached. A login
-        /// result of 1 raises its error text as a COMException. A result of 0, which ProgramLogin
-        /// also returns on a communication failure or timeout, does not raise.
+        /// result of 1 raises its error text as a COMException, and so does a communication failure
+        /// or timeout, for which ProgramLogin answers 0 and leaves the channel unusable.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || ((IClientChannel)com).State != CommunicationState.Opened)
             {
                 throw new COMException(g_Txterror);
             }
@@ -66,8 +66,8 @@ namespace KNmRrfmsBD
         #region Appserver
 
         /// <summary>
-        /// Forwards applied changes to the server. The call is retried after a reconnect on both
-        /// communication failure and timeout.
+        /// Forwards applied changes to the server. The call is retried after a reconnect on a
+        /// communication failure. A timeout is reported, as the server may have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -100,17 +100,9 @@ namespace KNmRrfmsBD
 
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
-                InicializaServer();
-                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if(result == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return result;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -325,6 +317,10 @@ namespace KNmRrfmsBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
                         
             // Replaces the channel used by every other call. All later operations go through this
             // new proxy.
@@ -562,9 +558,9 @@ namespace KNmRrfmsBD
         }
 
         /// <summary>
-        /// Retried once after a reconnect on communication failure or timeout. pDataIN is cast
-        /// again in each branch because the variable from the try block is out of scope in the
-        /// catch.
+        /// Retried once after a reconnect on communication failure. A timeout is reported, as the
+        /// server may still run the statement. pDataIN is cast again in the retry branch because
+        /// the variable from the try block is out of scope in the catch.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -593,15 +589,9 @@ namespace KNmRrfmsBD
 
                 return result;
             }
-            catch(TimeoutException)
+            catch(TimeoutException tex)
             {
-                InicializaServer();
-                Object[] objPdata = (Object[])pDataIN;
-                Object[] pDataWS;
-                var result = com.EjecutarSQL(objPdata, out pDataWS, out pStError);
-                pDataOUT = pDataWS;
-
-                return result;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using KNmRrfmsWCF;
 using Xunit;
@@ -132,6 +134,25 @@ namespace KNmRrfmsBD.Tests
             Assert.Equal("System.ServiceModel.CommunicationException" + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
             Assert.Throws<COMException>(() => cliente.AS_Execute("Caida", "", ref parametros, ref propietario));
             cliente.Dispose();
+
+            // A timeout is reported and not sent again, as the server may have run the call.
+            Midas.IAppServer lento = Conectar(Puerto);
+            IAppServerFacade lentoSQL = Conectar(Puerto);
+            foreach (var canal in new object[] { lento, lentoSQL })
+            {
+                ((IContextChannel)typeof(KNmRrfms).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(canal)).OperationTimeout = TimeSpan.FromSeconds(1);
+            }
+            Sesion.Demora = 2000;
+            try
+            {
+                Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => lento.AS_ApplyUpdates("Lento", new object[] { "a" }, 0, out errores, ref propietario)).Message);
+                Assert.Throws<COMException>(() => lentoSQL.EjecutarSQL(new object[] { "select 1" }, out salida, out error));
+            }
+            finally
+            {
+                Sesion.Demora = 0;
+            }
+            Assert.Equal(new object[] { "a" }, ((Midas.IAppServer)Conectar(Puerto)).AS_GetRecords("Lento", -1, out leidos, 0, "", ref parametros, ref propietario));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using System.Xml;
 using KNmRrfmsBD.ServiceReference;
 
@@ -24,6 +25,10 @@ namespace KNmRrfmsWCF
         // What ActualizarSalidas and AsignaEmpresa received last, for the tests to read.
         public static string UltimaSalida;
         public static object[] UltimaEmpresa;
+
+        // How long, in ms, each reply waits after its operation has run, for the tests to let
+        // the client's timeout pass.
+        public static int Demora;
 
         private bool logueado;
 
@@ -51,6 +56,7 @@ namespace KNmRrfmsWCF
                     throw new FaultException("La sesion no ha ingresado");
                 }
                 var resultado = metodo.Invoke(this, BindingFlags.DoNotWrapExceptions, null, argumentos, null);
+                Thread.Sleep(Demora);
                 respuesta = Message.CreateMessage(pPedido.Version, pPedido.Headers.Action + "Response", new Cuerpo(metodo, resultado, argumentos));
             }
             catch (Exception ex)
