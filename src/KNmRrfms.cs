@@ -40,8 +40,8 @@ namespace KNmRrfmsBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         public KNmRrfms()
         {
@@ -56,7 +56,7 @@ namespace KNmRrfmsBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || ((IClientChannel)com).State != CommunicationState.Opened)
             {
                 throw new COMException(g_Txterror);
@@ -315,8 +315,8 @@ namespace KNmRrfmsBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
