@@ -363,13 +363,13 @@ namespace KNmRrfmsBD
             }
             catch (CommunicationException cex)
             {
-                p_data_out = Convert.ToInt32(0);
+                p_data_out = 0;
                 p_txtError = cex.Message;
                 return 0;
             }
             catch (TimeoutException tex)
             {
-                p_data_out = Convert.ToInt32(0);
+                p_data_out = 0;
                 p_txtError = tex.Message;
                 return 0;
             }
@@ -508,9 +508,7 @@ namespace KNmRrfmsBD
             try
             {
                 Object[] objPdata = (Object[])pDataIN;
-                int result = com.GenerarRMT(objPdata);
-                
-                return result;
+                return com.GenerarRMT(objPdata);
             }
             catch (FaultException fex)
             {
